@@ -144,6 +144,9 @@ namespace PelneRix
         /// <param name="Msg"></param>
         static public void Log(string Msg)
         {
+            // Trace is safe from the detector's and the server's threads; the start adds the
+            // listener that writes the log file.
+            System.Diagnostics.Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + Msg);
         }
         /// <summary>
         /// Message dialog 
@@ -320,7 +323,7 @@ namespace PelneRix
                 min = mg.TrimToNumDecimals(min * unit.m_k, unit.m_Decimals);
                 max = mg.TrimToNumDecimals(max * unit.m_k, unit.m_Decimals);
                 string units = bUseUnit ? ' ' + unit.m_Name : "";
-                // The message window is built but never shown here.
+                // The message window shows itself from its constructor.
                 MessageWindow mw = new MessageWindow(string.Format(Properties.Resources.InvalidValue, min.ToString(NumDecimals) + units, max.ToString(NumDecimals) + units), "30");
                 bRet = false;
             }

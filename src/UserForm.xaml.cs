@@ -9,8 +9,11 @@ using System.Threading;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
+using System.Windows.Media;
 using Microsoft.Win32;
 using PelneRix.Properties;
 
@@ -40,6 +43,7 @@ namespace PelneRix
         {
             mg.ValueModel.UserFormControl = this;
             InitializeComponent();
+            content.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(OnFormButton));
             Refresh();
         }
 
@@ -47,6 +51,7 @@ namespace PelneRix
                            , Window win)
         {
             m_Instrument = Instrument; 
+            mg.ValueModel.Instrument = Instrument;
             mg.ValueModel.UserFormWindow = win;
             m_FormDirectory = FormDir;
             m_DataDirectory = DataDir;
@@ -92,7 +97,7 @@ namespace PelneRix
                     SimThreadToggle++;
                     mg.ValueModel.UpdateLiveRead();
                     if (bHasOnUpdate)
-                        mg.vbScript.Run("OnUpdate");
+                        mg.vbScript.Run("MasterOnUpdate");
                 }
                 else if (FormLoaded > 1)
                     FormLoaded--;
@@ -122,6 +127,7 @@ namespace PelneRix
 
         public void AddObject(string Name, object  Object)
         {
+            ExtraObjects.RemoveAll(o => o.Name == Name);
             ExtraObjects.Add(new ScriptObject(Name, Object));
         }
 
@@ -283,6 +289,7 @@ namespace PelneRix
                         VB += "sub MasterOnUpdate() \r\n";
                         VB += UpdateVB;
                         VB += "end sub\r\n";
+                        this.bHasOnUpdate = true;
                     }
 
                     VbCode = Code + VB;                                        
@@ -427,6 +434,7 @@ namespace PelneRix
                 reader.LoadCompleted += new AsyncCompletedEventHandler(XamlLoadDone);
                 SubLoadCounter++;
                 subform = reader.LoadAsync(xmlReader.BaseStream) as FrameworkElement;
+                JoinToModel(subform);
             }
 
             catch (Exception ex)
@@ -472,6 +480,97 @@ namespace PelneRix
             {
                 string VBFunction = button.Tag.ToString().Substring(4);
                 mg.vbScript.Exec("Call " + VBFunction);
+            }
+        }
+
+        /// <summary>
+        /// Joins a loaded form to the model: tagged text boxes and labels to their values, tagged
+        /// lists to their tables, placeholders to their subforms; images, charts and tables are
+        /// recorded or handed to the scripts.
+        /// </summary>
+        private void JoinToModel(DependencyObject element)
+        {
+            Control control = element as Control;
+            string tag = (control == null) ? "" : GetTagStr(control);
+            if (control != null && control.Tag != null && control.Tag.ToString().Contains(";FormSubform="))
+            {
+                string form = control.Tag.ToString().Split(';').First(s => s.StartsWith("FormSubform=")).Substring(12);
+                ((ContentControl)control).Content = LoadSubForm(form, (ContentControl)control);
+                return;
+            }
+            if (element is Image)
+            {
+                ImageSource source = ((Image)element).Source;
+                if (source != null)
+                    mg.ValueModel.m_FormImages.Add(Uri.UnescapeDataString(Path.GetFileName(source.ToString())));
+            }
+            else if (tag != "" && element is LinearChart)
+            {
+                AddObject(tag, new VbChart((LinearChart)element));
+                return;
+            }
+            else if (tag != "" && (element is TextBox || element is Label))
+            {
+                string name = TagValueConverter.GetSubformPrefix(control) + tag;
+                TagValue tv = TagValueConverter.GetTagValue(name, mg.ValueModel.SingleValues);
+                if (tv == null)
+                {
+                    tv = new TagValue(name, "");
+                    mg.ValueModel.SingleValues.Add(tv);
+                }
+                if (element is TextBox)
+                    BindingOperations.SetBinding(control, TextBox.TextProperty, new Binding("Value") { Source = tv, Mode = BindingMode.TwoWay });
+                else
+                    BindingOperations.SetBinding(control, ContentControl.ContentProperty, new Binding("Value") { Source = tv });
+                return;
+            }
+            else if (tag != "" && element is ItemsControl)
+            {
+                string name = TagValueConverter.GetSubformPrefix(control) + tag;
+                FormTable table = GetTable(name);
+                if (table == null)
+                {
+                    table = new FormTable(name);
+                    mg.ValueModel.Tables.Add(table);
+                }
+                ((ItemsControl)element).ItemsSource = table.TableRows;
+                AddObject(tag, new VbTable(table));
+                return;
+            }
+            foreach (DependencyObject child in LogicalTreeHelper.GetChildren(element).OfType<DependencyObject>().ToList())
+                JoinToModel(child);
+        }
+
+        /// <summary>
+        /// Runs the form button that was clicked by the first word of its Tag; a Tag that names a
+        /// table offers to add or delete a row.
+        /// </summary>
+        private void OnFormButton(object sender, RoutedEventArgs e)
+        {
+            Button button = e.OriginalSource as Button;
+            if (button == null || button.Tag == null)
+                return;
+            switch (button.Tag.ToString().Split(' ')[0].ToLower())
+            {
+                case "run": OnUserButton(button, e); break;
+                case "chain": OnChain(button, e); break;
+                case "waveform": OnGetWaveform(button, e); break;
+                case "addrow": OnAddRowButton(button, e); break;
+                case "deleterow": OnRemoveRowButton(button, e); break;
+                case "open": OnOpenButton(button, e); break;
+                case "opendata": OnOpenDataButton(button, e); break;
+                case "save": OnSaveButton(button, e); break;
+                case "saveas": OnSaveAsButton(button, e); break;
+                case "savepdf": OnSavePdfButton(button, e); break;
+                case "readall": OnReadAllButton(button, e); break;
+                case "reset": OnResetDataButton(button, e); break;
+                case "edit": OnEditButton(button, e); break;
+                case "help": OnHelpButton(button, e); break;
+                case "exit": OnExitButton(button, e); break;
+                default:
+                    if (GetTable(button.Tag.ToString()) != null)
+                        OnPlusMinusButton(button, e);
+                    break;
             }
         }
 
@@ -602,7 +701,7 @@ namespace PelneRix
             string[] tagSplit = lines[i++].Split(',');
             int count = table.TableRows.Count();
 
-            for (int j = 1; j < table.TableRows.Count();j++)
+            for (int j = 0; j < table.TableRows.Count();j++)
             {
                 TableRow row = table.TableRows[j];
                 string[] dataSplit = lines[i++].Split(',');
