@@ -34,30 +34,30 @@ namespace PelneRix
             }
         }
 
-        public void AddCode(string code)
+        /// <summary>
+        /// Runs a call on the engine, its objects added first; an error is shown, not thrown.
+        /// </summary>
+        private void Call(string what, Action call)
         {
             try
             {
                 AddNewObjects();
-                m_Engine.AddCode(code);
+                call();
             }
             catch (Exception ex)
             {
-                mg.Message(ex.Message, false);
+                mg.Message(what + ": " + ex.Message, false);
             }
+        }
+
+        public void AddCode(string code)
+        {
+            Call("VBScript", () => m_Engine.AddCode(code));
         }
 
         public void Run(string proc)
         {
-            try
-            {
-                AddNewObjects();
-                m_Engine.Run(proc);
-            }
-            catch (Exception ex)
-            {
-                mg.Message(proc + ": " + ex.Message, false);
-            }
+            Call(proc, () => m_Engine.Run(proc));
         }
 
         /// <summary>
@@ -78,15 +78,7 @@ namespace PelneRix
 
         public void Exec(string statement)
         {
-            try
-            {
-                AddNewObjects();
-                m_Engine.ExecuteStatement(statement);
-            }
-            catch (Exception ex)
-            {
-                mg.Message(statement + ": " + ex.Message, false);
-            }
+            Call(statement, () => m_Engine.ExecuteStatement(statement));
         }
     }
 }
