@@ -127,11 +127,25 @@ namespace PelneRix
         }
 
         /// <summary>
-        /// Called by the form's timer to keep the measured values live.
+        /// The instrument's readings at the previous live read, by tag.
+        /// </summary>
+        private Dictionary<string, string> m_LiveReadings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// Called by the form's timer: fills the measured values that are empty and sets those whose
+        /// reading changed since the previous live read, so values opened or typed in stay.
         /// </summary>
         public void UpdateLiveRead()
         {
-            ReadAll();
+            foreach (TagValue tv in SingleValues.ToList())
+            {
+                string reading = Instrument?.ReadVar(tv.Tag);
+                if (reading == null)
+                    continue;
+                if (string.IsNullOrEmpty(tv.Value) || (m_LiveReadings.TryGetValue(tv.Tag, out string last) && last != reading))
+                    tv.Value = reading;
+                m_LiveReadings[tv.Tag] = reading;
+            }
         }
 
         /// <summary>

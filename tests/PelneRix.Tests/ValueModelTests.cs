@@ -88,5 +88,29 @@ namespace PelneRix.Tests
             Assert.Equal("Tester", model.GetVar("Operator"));
             Assert.Equal("", model.GetVar("Missing"));
         }
+
+        [Fact]
+        public void LiveReadFillsEmptyValuesAndKeepsOpenedOnesUntilReadAll()
+        {
+            SimInstrument instrument = new SimInstrument();
+            UserValueModel model = new UserValueModel();
+            model.Instrument = instrument;
+            model.SetVar("Va", "");
+
+            model.UpdateLiveRead();
+            Assert.Equal(120, model.GetDouble("Va"), 1);
+
+            model.SetVar("Va", "118.5");
+            model.UpdateLiveRead();
+            Assert.Equal("118.5", model.GetVar("Va"));
+
+            model.ReadAll();
+            Assert.Equal(120, model.GetDouble("Va"), 1);
+
+            model.SetVar("Va", "118.5");
+            instrument.m_Volts = 110;
+            model.UpdateLiveRead();
+            Assert.Equal(110, model.GetDouble("Va"), 1);
+        }
     }
 }
