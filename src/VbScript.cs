@@ -57,7 +57,8 @@ namespace PelneRix
 
         public void Run(string proc)
         {
-            Call(proc, () => m_Engine.Run(proc));
+            object[] parameters = new object[0];
+            Call(proc, () => m_Engine.Run(proc, ref parameters));
         }
 
         /// <summary>

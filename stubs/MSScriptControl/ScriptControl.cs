@@ -58,7 +58,7 @@ namespace MSScriptControl
         /// Fails as the control does when the code defines no such procedure; otherwise returns
         /// null, since nothing can be executed here.
         /// </summary>
-        public object Run(string ProcedureName, params object[] Parameters)
+        public object Run(string ProcedureName, ref object[] Parameters)
         {
             if (!Procedures.Exists(p => string.Equals(p.Name, ProcedureName, StringComparison.OrdinalIgnoreCase)))
                 throw new MissingMethodException("Procedure not found: " + ProcedureName);
