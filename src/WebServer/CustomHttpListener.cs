@@ -131,19 +131,32 @@ namespace PelneRix.WebServer
         }
         private void ListenerCallback(IAsyncResult result)
         {
+            HttpListener callbackListener = (HttpListener)result.AsyncState;
             try
             {
-                listener = (HttpListener)result.AsyncState;
-                HttpListenerContext context = listener.EndGetContext(result);
+                HttpListenerContext context = callbackListener.EndGetContext(result);
                 if (context != null)
                 {
-                    ProcessRequest(context);
+                    try
+                    {
+                        ProcessRequest(context);
+                    }
+                    catch (Exception e)
+                    {
+                        // A failed request, a client gone mid-write say, ends only that request.
+                        LocalLog("Issue 833 " + e.Message);
+                        context.Response.Abort();
+                    }
                 }
             }
             catch (Exception e)
             {
+                if (callbackListener != listener)
+                {
+                    // The last callback of a stopped listener leaves the running one alone.
+                    return;
+                }
                 Canceled = true;
-                listener = null;
                 if (e is ObjectDisposedException)
                 {
                     LocalLog("Shut down HTTP Listener ok.");
@@ -245,7 +258,7 @@ namespace PelneRix.WebServer
                     if (route.EndsWith(IdForDeleteAllRequest))
                     {
                         string folder = route.Replace(IdForDeleteAllRequest, string.Empty);
-                        DeleteFile(folder, everythingInFolder: true);
+                        responceString = DeleteFile(folder, everythingInFolder: true);
                     }
                     else
                     {
@@ -320,9 +333,14 @@ namespace PelneRix.WebServer
             {
                 responce = "Could not find this folder";
             }
+            else if (webserverItem.ReadOnly)
+            {
+                responce = "This Folder is read only";
+            }
             else
             {
                 string name = route.Remove(0, webserverItem.FolderName.Length);
+                responce = everythingInFolder ? null : "Could not find the file " + name;
                 try
                 {
                     foreach (FileInfo file in GetFileList(webserverItem))
@@ -334,6 +352,7 @@ namespace PelneRix.WebServer
                         else if (name.Equals(file.Name))
                         {
                             File.Delete(file.FullName);
+                            responce = null;
                             break;
                         }
                     }
@@ -371,7 +390,11 @@ namespace PelneRix.WebServer
                             }
                         }
                     }
-                    if (filtersPastValidation)
+                    if (_WebserverItemsList[i].ReadOnly)
+                    {
+                        responce = "This Folder is read only";
+                    }
+                    else if (filtersPastValidation)
                     {
                         responce = SaveTheFile(name, _WebserverItemsList[i].FolderFullName, file);
                     }
@@ -681,6 +704,7 @@ namespace PelneRix.WebServer
             catch (Exception e)
             {
                 LocalLog("Writting file issue - 9423", e);
+                throw;
             }
         }
     }

@@ -30,9 +30,9 @@ namespace PelneRix.Tests
         public WebServerFixture()
         {
             Root = Path.Combine(Path.GetTempPath(), "PelneRixWeb_" + Guid.NewGuid().ToString("N"));
-            FormsFolder = Path.Combine(Root, "Forms");
             // The server joins folder and name with a backslash, so on Linux only a trailing
             // separator keeps uploads inside the folder.
+            FormsFolder = Path.Combine(Root, "Forms") + Path.DirectorySeparatorChar;
             DataFolder = Path.Combine(Root, "Data") + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(FormsFolder);
             Directory.CreateDirectory(DataFolder);
@@ -51,6 +51,15 @@ namespace PelneRix.Tests
             m_Server.SoftwareVersionNumber = "3.2.1";
             m_Server.StartServer();
             Client = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + port + "/") };
+        }
+
+        /// <summary>
+        /// Stops and starts the server, as its retry timer does.
+        /// </summary>
+        public void Restart()
+        {
+            m_Server.StopServer();
+            m_Server.StartServer();
         }
 
         public void Dispose()
@@ -159,6 +168,65 @@ namespace PelneRix.Tests
             {
                 Assert.Null(saved);
             }
+        }
+
+        [Fact]
+        public async Task Upload_ReportsAFileThatCouldNotBeWritten()
+        {
+            // A folder where the file should go makes the write fail.
+            Directory.CreateDirectory(Path.GetFullPath(m_Fixture.DataFolder + @"\" + "Busy.csv"));
+
+            HttpResponseMessage response = await m_Fixture.Client.PostAsync("/DataBusy.csv", new ByteArrayContent(new byte[] { 1 }));
+
+            Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        }
+
+        [Fact]
+        public async Task ReadOnlyFolder_RefusesDeleteAndUpload()
+        {
+            HttpResponseMessage delete = await m_Fixture.Client.DeleteAsync("/FormsIntake.xaml");
+            HttpResponseMessage deleteAll = await m_Fixture.Client.DeleteAsync("/FormsDeleteAllInThisFolder");
+            HttpResponseMessage upload = await m_Fixture.Client.PostAsync("/FormsNew.xaml", new ByteArrayContent(new byte[] { 1 }));
+
+            Assert.All(new[] { delete, deleteAll, upload }, response => Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode));
+            Assert.Equal(new[] { "Intake.xaml", "Report.xaml" },
+                Directory.GetFiles(m_Fixture.FormsFolder).Select(Path.GetFileName).OrderBy(name => name));
+        }
+
+        [Fact]
+        public async Task Server_KeepsServingAfterAClientDropsADownload()
+        {
+            File.WriteAllBytes(Path.Combine(m_Fixture.DataFolder, "Big.csv"), new byte[16 * 1024 * 1024]);
+            using (TcpClient client = new TcpClient())
+            {
+                await client.ConnectAsync(IPAddress.Loopback, m_Fixture.Client.BaseAddress.Port);
+                // Closing with a zero linger resets the connection while the server still writes.
+                client.LingerState = new LingerOption(true, 0);
+                byte[] request = System.Text.Encoding.ASCII.GetBytes("GET /DataBig.csv HTTP/1.1\r\nHost: localhost\r\n\r\n");
+                await client.GetStream().WriteAsync(request, 0, request.Length);
+                await client.GetStream().ReadAsync(new byte[1], 0, 1);
+            }
+
+            using (CancellationTokenSource wait = new CancellationTokenSource(TimeSpan.FromSeconds(10)))
+            {
+                HttpResponseMessage response = await m_Fixture.Client.GetAsync("/", wait.Token);
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            }
+        }
+
+        [Fact]
+        public async Task Restart_LeavesTheNewListenerServing()
+        {
+            m_Fixture.Restart();
+            // Gives the stopped listener's last callback time to run.
+            await Task.Delay(500);
+
+            // The second request is the one an orphaned listener would not serve.
+            HttpResponseMessage first = await m_Fixture.Client.GetAsync("/");
+            HttpResponseMessage second = await m_Fixture.Client.GetAsync("/");
+
+            Assert.Equal(HttpStatusCode.OK, first.StatusCode);
+            Assert.Equal(HttpStatusCode.OK, second.StatusCode);
         }
 
         [Fact]
