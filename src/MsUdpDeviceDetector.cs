@@ -135,7 +135,9 @@ namespace PelneRix
            // IsDetectDevicesRunning has already been set to true at this point and is not reset on
            // this path.
            if ( _UdpDeviceBroadcastListener.IsBusy || !_CommSemaphore.WaitOne(0) ) return false;
-            _DetectedDevices.Clear();
+            // A new list, so the one handed to the last search's completion handlers stays as it was.
+            _DetectedDevices = new List<DallenoDeviceInfo>();
+            bool bStarted = true;
 
             if (broadcastAddress == null)
             {
@@ -145,7 +147,7 @@ namespace PelneRix
             try
             {
                 // Binds the local Tx port. Failing to bind, for example when the port is already
-                // in use, is only logged, and the method still returns true.
+                // in use, ends the search: the method returns false.
                 _BroadcastClient = new UdpClient(BroadcastTxPort);
                 _BroadcastClient.EnableBroadcast = true;
                 _DestinationEndPoint = new IPEndPoint(broadcastAddress, BroadcastRxPort);
@@ -162,16 +164,23 @@ namespace PelneRix
                 // Note: the error code for UDP is 10060, so we won't know if there's an
                 // end listener unless the device responds to the message.
                 mg.Log( "DetectDevices(): Socket exception occurred while setting up broadcast for devices." + socketException.ToString() );
+                bStarted = false;
             }
             catch (Exception exception)
             {
                 mg.Log( "DetectDevices(): Error occurred while setting up broadcast for devices. " + exception.ToString() );
+                bStarted = false;
             }
 
             // The semaphore only guards the setup. The listener keeps running on its own after it
             // is released.
             _CommSemaphore.Release();
-            return true;
+            if (!bStarted)
+            {
+                IsDetectDevicesRunning = false;
+                TriggerDetectionCompleted( _DetectedDevices );
+            }
+            return bStarted;
         }
 
         public void StopListener()
@@ -252,11 +261,10 @@ namespace PelneRix
                         var strName = strIPAddress + "  --  " + receivedData;
                         var pmmDevice = new DallenoDeviceInfo(strName, strIPAddress);
                        // With a serial number given, the first matching device is kept and the
-                       // inner loop stops. The outer loop can then send again and add the same
-                       // device a second time.
+                       // inner loop stops. Its answers to later sends are skipped.
                        if ( !string.IsNullOrEmpty( DeviceSerialNum ) )
                        {
-                           if ( !pmmDevice.m_SN.Equals( DeviceSerialNum ) ) continue;
+                           if ( !pmmDevice.m_SN.Equals( DeviceSerialNum ) || _DetectedDevices.FindIndex(d => d.m_IP.Equals(pmmDevice.m_IP)) >= 0 ) continue;
                            _DetectedDevices.Add( pmmDevice );
                            TriggerNewPmmDevice( pmmDevice);
                            break;

@@ -38,6 +38,34 @@ namespace PelneRix.Tests
                 DallenoDeviceInfo found = Assert.Single(await completed.Task);
                 Assert.Equal("127.0.0.1", found.m_IP);
                 Assert.Contains("BF-SIM 0001", found.DisplayString);
+
+                // A new search leaves the list handed over by the last one as it was.
+                while (detector.IsDetectDevicesRunning)
+                {
+                    await Task.Delay(50);
+                }
+                Assert.True(detector.DetectDevices(IPAddress.Loopback));
+                detector.StopListener();
+                Assert.Single(await completed.Task);
+            }
+        }
+
+        [Fact]
+        public async Task DetectDevices_ReportsATxPortInUse()
+        {
+            using (UdpClient busy = new UdpClient(0))
+            {
+                int txPort = ((IPEndPoint)busy.Client.LocalEndPoint).Port;
+                MsUdpDeviceDetector detector = new MsUdpDeviceDetector(1000, false, txPort, txPort);
+                TaskCompletionSource<List<DallenoDeviceInfo>> completed = new TaskCompletionSource<List<DallenoDeviceInfo>>();
+                detector.DeviceDetectionCompleted += (sender, devices) => completed.TrySetResult(devices);
+
+                Assert.False(detector.DetectDevices(IPAddress.Loopback));
+
+                Assert.False(detector.IsDetectDevicesRunning);
+                Task finished = await Task.WhenAny(completed.Task, Task.Delay(5000));
+                Assert.True(finished == completed.Task, "DeviceDetectionCompleted was not raised");
+                Assert.Empty(await completed.Task);
             }
         }
     }
