@@ -370,8 +370,8 @@ namespace PelneRix
         }
 
         /// <summary>
-        /// Alternate names are cleared first, and the base names are then looked up with FindTag.
-        /// If bUseAltTags is set, that lookup goes by alternate name and finds nothing.
+        /// Alternate names are cleared first, and the base names are then looked up by default
+        /// name, whether or not alternate tags are enabled.
         /// </summary>
         public void LoadTagMap( string FileName )
         {
@@ -388,7 +388,7 @@ namespace PelneRix
 
                         if (data.Length == 2)
                         {
-                            var Tag = FindTag(data[0]);
+                            var Tag = FindTag(data[0], true);
                             if (Tag != null)
                             {
                                 Tag.m_AlternateName = data[1];

@@ -99,10 +99,9 @@ namespace PelneRix
             m_DefaultName = defaultName;
             m_AlternateName = alternate;
 
-            // This changes only the local parameter; m_Description was already set by the chained
-            // constructor.
+            // An empty description takes the default name.
             if ( Description == "" ){
-                Description = defaultName;
+                m_Description = defaultName;
             }
         }
 
@@ -229,9 +228,9 @@ namespace PelneRix
                         }
                     }
                     else{
-                        // An int or other non-double value throws on this cast and is swallowed
-                        // below, giving 0.0.
-                        val = (double)_Value;
+                        // An int is converted too; a value that is not a number throws and is
+                        // swallowed below, giving 0.0.
+                        val = Convert.ToDouble(_Value);
                     }
                 }
                 catch{
@@ -418,9 +417,8 @@ namespace PelneRix
             {
                 using (StreamWriter sw = new StreamWriter(FileName))
                 {
-                    // Saves only the rows on display, so saving while filtered leaves out the
-                    // hidden records.
-                    foreach (TagMapRecord n in m_TagMap)
+                    // Saves every record, also those a filter hides.
+                    foreach (TagMapRecord n in m_OriginalTagMap)
                     {
                         // use old methid on save so we don't break everyone's tag map
                         if (n.m_AlternateName != "")
@@ -444,9 +442,8 @@ namespace PelneRix
         {
             try
             {
-                  // Loads into the displayed collection, so a load while filtered reaches only the
-                  // visible subset.
-                  m_TagMap.LoadTagMap(FileName);
+                  // Loads into the full set, also the records a filter hides.
+                  m_OriginalTagMap.LoadTagMap(FileName);
                   Refresh();
                   LastFile = FileName;
             }
@@ -484,8 +481,8 @@ namespace PelneRix
             // Builds one script line that sets the map as a single string of "default,alternate;"
             // pairs.
             string clipboard = "call SetVar(\"Spi4000Map\",\" ";
-            // Like saving, this uses only the rows on display.
-            foreach (TagMapRecord n in m_TagMap)
+            // Like saving, this uses every record, also those a filter hides.
+            foreach (TagMapRecord n in m_OriginalTagMap)
             {
                 // use old methid on save so we don't break everyone's tag map
                 if (n.m_AlternateName != "")
@@ -505,8 +502,9 @@ namespace PelneRix
 
             if (window.IsOk)
             {
-                // Clears alternate names only in the displayed collection; the records are kept.
-                m_TagMap.ClearAlternateMap();
+                // Clears the alternate names of every record, also those a filter hides; the
+                // records are kept.
+                m_OriginalTagMap.ClearAlternateMap();
                 Refresh();
             }
         }

@@ -114,6 +114,15 @@ namespace PelneRix.Tests
         }
 
         [Fact]
+        public void ValueSetAsAnIntReadsBackAsANumber()
+        {
+            var Count = new TagMapRecord("Count", new TagMapCollection());
+            Count.m_iValue = 5;
+
+            Assert.Equal(5.0, Count.m_dValue);
+        }
+
+        [Fact]
         public void FindTagAndLoadFromPdbVarUseDefaultOrAlternateNames()
         {
             var Saved = TagMapRecord.bUseAltTags;
