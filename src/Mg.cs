@@ -71,9 +71,10 @@ namespace PelneRix
         static public string StripToNum(string s)
         {
             char dec = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator[0];
-            // Keeps only digits and the culture's decimal separator, so signs, exponents and group
-            // separators are dropped; for example, "-1,234.5V" becomes "1234.5" in en-US.
-            return new string(s.Where(p => Char.IsDigit(p) || p == dec).ToArray());
+            char minus = System.Globalization.NumberFormatInfo.CurrentInfo.NegativeSign[0];
+            // Keeps only digits, the culture's decimal separator and minus sign, so exponents and
+            // group separators are dropped; for example, "-1,234.5V" becomes "-1234.5" in en-US.
+            return new string(s.Where(p => Char.IsDigit(p) || p == dec || p == minus).ToArray());
         }
         /// <summary>
         /// Gets a string that is everything execpt numbers and the culture appropriate decimal point.
@@ -100,8 +101,6 @@ namespace PelneRix
         }
         static public double DoubleTryParseStrip(string s)
         {
-            // Because stripping removes the minus sign, negative input parses as its absolute
-            // value.
             s = mg.StripToNum(s);
             return mg.DoubleTryParse(s);
         }
@@ -113,9 +112,8 @@ namespace PelneRix
         static public double  SetDecimals(double d, int NumDec)
         {
             double pow = Math.Pow(10, NumDec);
-            // Truncates toward zero rather than rounding: SetDecimals(2.789, 2) gives 2.78. The
-            // int cast overflows for large d times pow.
-            return (int) (d * pow)/pow;
+            // Truncates toward zero rather than rounding: SetDecimals(2.789, 2) gives 2.78.
+            return Math.Truncate(d * pow)/pow;
         }
         static public double DoubleTryParseUnits(string s)
         {
@@ -257,7 +255,8 @@ namespace PelneRix
             string Key = KeyEnum.ToString();
             // CreateSubKey opens or creates HKCU\SOFTWARE\PelneRix, so the first write creates the
             // key.
-            Microsoft.Win32.Registry.CurrentUser.CreateSubKey("SOFTWARE" + @"\" + "PelneRix").SetValue(Key, Value);
+            using (Microsoft.Win32.RegistryKey SubKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("SOFTWARE" + @"\" + "PelneRix"))
+                SubKey.SetValue(Key, Value);
         }
         static public string RegistryReadStr(RegKey eKey, string Default)
         {
@@ -278,7 +277,8 @@ namespace PelneRix
             {
                 // Any registry failure falls back to Default. A non-string value breaks the string
                 // cast in RegistryReadStr.
-                rc = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("SOFTWARE" + @"\" + "PelneRix").GetValue(Key, Default);
+                using (Microsoft.Win32.RegistryKey SubKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("SOFTWARE" + @"\" + "PelneRix"))
+                    rc = SubKey.GetValue(Key, Default);
             }
             catch
             {
@@ -340,8 +340,8 @@ namespace PelneRix
             double pow = Math.Pow(10, NumDecimals);
             double plusMinus = (d > 0 ? .5 : -.5);
             // Rounds half away from zero: 2.345 with 2 decimals gives 2.35, and -2.345 gives
-            // -2.35. The int cast limits the range.
-            return (double)(int)(d * pow + plusMinus) / pow;
+            // -2.35.
+            return Math.Truncate(d * pow + plusMinus) / pow;
         }
         /// <summary>
         /// Put in a textbox.MouseDown and it will open the appropriate keypad for it.

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -19,6 +20,7 @@ namespace PelneRix
         /// </summary>
         public bool Canceled = false;
         public int SelectedIndex = 0;
+        private bool m_Entered = false;
         public TestPicker(List<string> options)
         {
             InitializeComponent();
@@ -51,14 +53,23 @@ namespace PelneRix
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
-            // Closing the window with its title bar button does not set this flag.
             Canceled = true;
             Close();
         }
 
         private void EnterButton_Click(object sender, RoutedEventArgs e)
         {
+            m_Entered = true;
             Close();
+        }
+
+        /// <summary>
+        /// Closing the window any way but Enter, its title bar button too, cancels.
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
+        {
+            Canceled |= !m_Entered;
+            base.OnClosed(e);
         }
     }
 }

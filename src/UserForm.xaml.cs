@@ -73,6 +73,7 @@ namespace PelneRix
         {
             _PresentValueTimer.Stop();
             _PresentValueTimer.Dispose();
+            timer1?.Stop();
         }
 
         private void ClearFocus()
@@ -200,7 +201,8 @@ namespace PelneRix
             bool FilesHaveChanged = false;
             timer1.Stop();
 
-            foreach (var FileInfo in ActiveFormsList)
+            // A copy, since the UI thread clears and refills the list while a form loads.
+            foreach (var FileInfo in ActiveFormsList.ToArray())
             {
                 FileInfo fileInfo = new FileInfo(FileInfo.FullName);
                 if (fileInfo.Exists && (fileInfo.LastWriteTime != FileInfo.LastWriteTime))
@@ -425,7 +427,7 @@ namespace PelneRix
                     }
                 }
 
-                byte[] byteArray = Encoding.ASCII.GetBytes(Newcontent);
+                byte[] byteArray = Encoding.UTF8.GetBytes(Newcontent);
                 MemoryStream stream = new MemoryStream(byteArray);
 
                 xmlReader = new StreamReader(stream);
@@ -443,7 +445,9 @@ namespace PelneRix
                 string ErrorStr = ex.Message;
                 if (ex.GetType() == typeof(System.Windows.Markup.XamlParseException))            
                 {
-                    ErrorStr = ErrorStr + "\n" + lines[((System.Windows.Markup.XamlParseException)ex).LineNumber-1];
+                    int LineNumber = ((System.Windows.Markup.XamlParseException)ex).LineNumber;
+                    if (LineNumber > 0 && LineNumber <= lines.Length)
+                        ErrorStr = ErrorStr + "\n" + lines[LineNumber-1];
                 }
                 mg.ValueModel.AddLoadErrMsg(ErrorStr);
 
@@ -610,7 +614,8 @@ namespace PelneRix
                 }
                 else
                 {
-                    string[] split = p.RetValStr.Split(' ');
+                    // The name and its date are parted by four spaces; a name may hold single spaces.
+                    string[] split = p.RetValStr.Split(new string[] { "    " }, StringSplitOptions.None);
                     if (split.Count() > 0)
                     {
                         FileName = m_DataDirectory + @"\" + split[0];

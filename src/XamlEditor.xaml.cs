@@ -66,6 +66,7 @@ namespace PelneRix
         protected void MySaveFile()
         {
             SaveFile(FileName);
+            bDirty = false;
             // Saving records this file as the last XAML file, so Save As also changes what is
             // remembered.
             mg.RegistryWriteStr(RegKey.XAML_FILE, FileName);
@@ -148,9 +149,10 @@ namespace PelneRix
             if (dlg.ShowDialog() == true)
             {
                 FileName = dlg.FileName;
-                // The dirty flag is not reset here, so the load's TextChanged marks the newly
-                // opened file as changed.
                 LoadFile();
+                UpdateTitle();
+                // Loading the text raises TextChanged, so the dirty flag is cleared after the load.
+                bDirty = false;
             }
         }
     }

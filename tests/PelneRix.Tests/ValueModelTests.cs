@@ -112,5 +112,13 @@ namespace PelneRix.Tests
             model.UpdateLiveRead();
             Assert.Equal(110, model.GetDouble("Va"), 1);
         }
+
+        [Fact]
+        public void NumberWithUnitsKeepsItsSign()
+        {
+            string text = (-12.5).ToString() + " V";
+
+            Assert.Equal(-12.5, mg.DoubleTryParseStrip(text));
+        }
     }
 }
