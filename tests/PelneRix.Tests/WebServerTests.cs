@@ -204,7 +204,7 @@ namespace PelneRix.Tests
                 client.LingerState = new LingerOption(true, 0);
                 byte[] request = System.Text.Encoding.ASCII.GetBytes("GET /DataBig.csv HTTP/1.1\r\nHost: localhost\r\n\r\n");
                 await client.GetStream().WriteAsync(request, 0, request.Length);
-                await client.GetStream().ReadAsync(new byte[1], 0, 1);
+                await client.GetStream().ReadExactlyAsync(new byte[1], 0, 1);
             }
 
             using (CancellationTokenSource wait = new CancellationTokenSource(TimeSpan.FromSeconds(10)))
