@@ -248,7 +248,7 @@ namespace PelneRix
         }
         static public void RegistryWriteDouble(RegKey  KeyEnum, string Value)
         {
-            mg.RegistryWriteStr(KeyEnum, Value.ToString());
+            mg.RegistryWriteStr(KeyEnum, Value);
         }
         static public void RegistryWriteStr(RegKey KeyEnum, string Value)
         {
@@ -299,7 +299,6 @@ namespace PelneRix
         {
             bool bRet = true;
             double dbl;
-            double tmp = OutValue;
             bool bGood = double.TryParse(value, out dbl);
             if (!bUseUnit)
             {
@@ -317,14 +316,13 @@ namespace PelneRix
             else
             {
                 // A rejected value leaves OutValue as it was.
-                OutValue = tmp;
                 // The limits are shown in display units: base limits are scaled by m_k and rounded
                 // to the unit's decimals, for example 0.5 with m_k 1000 shows as 500.
                 min = mg.TrimToNumDecimals(min * unit.m_k, unit.m_Decimals);
                 max = mg.TrimToNumDecimals(max * unit.m_k, unit.m_Decimals);
                 string units = bUseUnit ? ' ' + unit.m_Name : "";
                 // The message window shows itself from its constructor.
-                MessageWindow mw = new MessageWindow(string.Format(Properties.Resources.InvalidValue, min.ToString(NumDecimals) + units, max.ToString(NumDecimals) + units), "30");
+                new MessageWindow(string.Format(Properties.Resources.InvalidValue, min.ToString(NumDecimals) + units, max.ToString(NumDecimals) + units), "30");
                 bRet = false;
             }
             return bRet;
@@ -361,16 +359,15 @@ namespace PelneRix
                 pad.ShowDialog();
                 if (sender is TextBox)
                 {
-                    TextBox txtBx = (TextBox)sender;
                     // "discard" is the pad's cancel result; otherwise the units are added back
                     // after the number.
                     if (pad.ResultValue != "discard")
                     {
-                        txtBx.Text = pad.ResultValue + pad.m_Units;
+                        txtBox.Text = pad.ResultValue + pad.m_Units;
                         // Focus is cleared so the box does not keep keyboard focus, and a later
                         // click opens the pad again.
                         System.Windows.Input.FocusManager.SetFocusedElement(
-                            System.Windows.Input.FocusManager.GetFocusScope(txtBx), null);
+                            System.Windows.Input.FocusManager.GetFocusScope(txtBox), null);
                         System.Windows.Input.Keyboard.ClearFocus();
                     }
                 }
@@ -391,7 +388,7 @@ namespace PelneRix
                 // normal focus.
                 if (m_bTouchMode)
                 {
-                    string OldValue = txtBox.Text.ToString();
+                    string OldValue = txtBox.Text;
                     keyBoard = new OnScreenKeyBoard(OldValue);
                     txtBox.Dispatcher.BeginInvoke(DispatcherPriority.Background,
                     new Action(() => {
@@ -409,7 +406,7 @@ namespace PelneRix
                     }));
                 }
                 else
-                    (sender as TextBox).Focus();
+                    txtBox.Focus();
             }
         }
         /// <summary>

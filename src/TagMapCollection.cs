@@ -259,7 +259,7 @@ namespace PelneRix
                             var Q = new Picker(delStr, 200);
                             if (Q.ShowDialog() == true )
                             {
-                                sessionIndex = (int) Q.RetVal;
+                                sessionIndex = Q.RetVal;
                                 if ( new OkCancelWindow( Properties.Resources.DeleteTestDatePromp,"30").IsOk )
                                 {
                                     MmData.DocumentpdbXml.ResultHeaders.RemoveAt( sessionIndex );
@@ -270,7 +270,7 @@ namespace PelneRix
                         }
                         else
                         {
-                            sessionIndex = (int)P.RetVal;
+                            sessionIndex = P.RetVal;
                             ActiveTestGUID = MmData.DocumentpdbXml.ResultHeaders[sessionIndex].ResultGuid;
                             foreach (var var in MmData.DocumentpdbXml.ResultHeaders[sessionIndex].TagVars)
                             {
@@ -278,7 +278,6 @@ namespace PelneRix
                                 if (Rec != null )
                                 {
                                     Rec.m_sValue = var.TagValue.ToString();
-                                    var V = Rec.m_dValue;
                                 }
                             }
                         }

@@ -224,7 +224,7 @@ namespace PelneRix
                     if ( _Value.GetType().Equals(typeof(string))){
 
                         if ( (string)_Value != "" ){
-                            bool b1 =Double.TryParse( (string)_Value, out val );
+                            Double.TryParse( (string)_Value, out val );
                         }
                     }
                     else{
@@ -279,7 +279,7 @@ namespace PelneRix
             {
                 TextBox b = (TextBox)sender;
 
-                string s = b.Text.ToString();
+                string s = b.Text;
 
                 if ( s == "" ){
                     Reset();
@@ -297,7 +297,7 @@ namespace PelneRix
             {
                 TextBox b = (TextBox)sender;
 
-                string s = b.Text.ToString();
+                string s = b.Text;
 
                 if ( s == "" ){
                     Reset();
@@ -312,7 +312,7 @@ namespace PelneRix
             {
                 TextBox b = (TextBox)sender;
 
-                string s = b.Text.ToString();
+                string s = b.Text;
 
                 if ( s == "" ){
                     Reset();
@@ -335,7 +335,7 @@ namespace PelneRix
             {
                 TextBox b = (TextBox)sender;
 
-                string s = b.Text.ToString();
+                string s = b.Text;
 
                 if ( s == "" ){
                     Reset();
@@ -462,11 +462,9 @@ namespace PelneRix
             OpenMapFileDialog.FilterIndex = 2;
             OpenMapFileDialog.RestoreDirectory = true;
 
-            string FileName;
             if (OpenMapFileDialog.ShowDialog() == true)
             {
-                FileName = OpenMapFileDialog.FileName;
-                LoadTagMap(FileName);
+                LoadTagMap(OpenMapFileDialog.FileName);
             }
         }
 

@@ -192,8 +192,7 @@ namespace PelneRix
                 }
             }
 
-            int passes = 3;
-            FormLoaded = passes;
+            FormLoaded = 3;
         }
 
         private void CallbackforTimer(System.Object sender, System.Timers.ElapsedEventArgs e)
@@ -304,8 +303,6 @@ namespace PelneRix
                     mg.ValueModel.LoadErrors = "";
                     mg.Message(errors, false);
                 }
-
-                int badForms = mg.ValueModel.BadForms.Count();
             }
 
         }
@@ -704,7 +701,6 @@ namespace PelneRix
         protected void ParseTable(FormTable table, string[] lines, ref int i)
         {
             string[] tagSplit = lines[i++].Split(',');
-            int count = table.TableRows.Count();
 
             for (int j = 0; j < table.TableRows.Count();j++)
             {
@@ -929,8 +925,7 @@ namespace PelneRix
                 Thread.Sleep(500);
 
                 LoadForm(FormName);
-                int passes = 2;
-                FormLoaded = passes;
+                FormLoaded = 2;
             }
         }
 
@@ -957,7 +952,7 @@ namespace PelneRix
 
         public FormTable GetTable(string TableStr)
         {
-            return mg.ValueModel.GetTable(TableStr.ToString());                     
+            return mg.ValueModel.GetTable(TableStr);                     
         }
 
         public void OnAddRowButton(object sender, RoutedEventArgs e)
@@ -1015,7 +1010,7 @@ namespace PelneRix
 
         public void OnSaveAsButton(object sender, RoutedEventArgs e)
         {
-            mg.vbScript.Run("Save"); ;
+            mg.vbScript.Run("Save");
         }
 
 

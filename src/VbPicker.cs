@@ -23,7 +23,7 @@ namespace PelneRix
             Picker Dlg = new Picker(list.Split(',').ToList(), Width);
             if (Dlg.ShowDialog() == true)
             {
-                rc = (int)Dlg.RetVal;
+                rc = Dlg.RetVal;
             }
             return rc;
         }

@@ -72,10 +72,9 @@ namespace PelneRix
             m_Chart.PcCanvas.Children.Add(m_Label );
 
             m_Head = new Polygon();
-            var Hidden = Visibility.Hidden;
-            m_Line.Visibility = Hidden;
-            m_Label.Visibility = Hidden;
-            m_Head.Visibility = Hidden;
+            m_Line.Visibility = Visibility.Hidden;
+            m_Label.Visibility = Visibility.Hidden;
+            m_Head.Visibility = Visibility.Hidden;
             m_Head.Stroke = m_Color;
             m_Head.Fill = m_Color;
             m_Line.Stroke = m_Color;

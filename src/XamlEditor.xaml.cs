@@ -14,7 +14,6 @@ namespace PelneRix
         /// </summary>
         public XamlEditor(string fileName)
         {
-            string s = Properties.Resources.SaveXaml;
             FileName = fileName;
             InitializeComponent();
             this.Owner = mg.Main;
@@ -120,7 +119,6 @@ namespace PelneRix
         }
         protected override void OnClosing(CancelEventArgs e)
         {
-            string s = ScriptControl.Text;
             if (bDirty)
             {
                 // Choosing Cancel in the prompt only skips the save; the window still closes
