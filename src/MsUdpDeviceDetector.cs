@@ -281,7 +281,7 @@ namespace PelneRix
                 }
                 catch (SocketException socketException)
                 {
-                    if ( socketException.ErrorCode == 10060 )
+                    if ( socketException.ErrorCode == (int)SocketError.TimedOut )
                     {
                         // Timeout has occurred. We won't notify about this because a timeout is 
                         // expected if no device responds to the broadcast.

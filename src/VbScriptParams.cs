@@ -84,9 +84,7 @@ namespace PelneRix
         {
             Min.Clear();
             Max.Clear();
-            // The loop bound must match the array length of 300; a larger bound would throw
-            // IndexOutOfRangeException on MinCurve and MaxCurve.
-            for(int i=0; i < 300; i++)
+            for(int i=0; i < MinCurve.Length; i++)
             {
                 CurvePoint pt = new CurvePoint(0, 0);
                 Min.Add(pt);
