@@ -73,7 +73,7 @@ namespace PelneRix
         {
             _PresentValueTimer.Stop();
             _PresentValueTimer.Dispose();
-            timer1?.Stop();
+            FormFileTimer?.Stop();
         }
 
         private void ClearFocus()
@@ -146,11 +146,11 @@ namespace PelneRix
 
             ActiveFormsList.Clear();
 
-            if (timer1 == null)
+            if (FormFileTimer == null)
             {
-                timer1 = new System.Timers.Timer(3000);
-                timer1.Elapsed += new ElapsedEventHandler(CallbackforTimer);
-                timer1.Start();
+                FormFileTimer = new System.Timers.Timer(3000);
+                FormFileTimer.Elapsed += new ElapsedEventHandler(OnFormFileTimer);
+                FormFileTimer.Start();
             }
 
             LastFormName = m_FormDirectory + @"\" + FormName + @".xaml";
@@ -195,16 +195,16 @@ namespace PelneRix
             FormLoaded = 3;
         }
 
-        private void CallbackforTimer(System.Object sender, System.Timers.ElapsedEventArgs e)
+        private void OnFormFileTimer(System.Object sender, System.Timers.ElapsedEventArgs e)
         {
             bool FilesHaveChanged = false;
-            timer1.Stop();
+            FormFileTimer.Stop();
 
             // A copy, since the UI thread clears and refills the list while a form loads.
-            foreach (var FileInfo in ActiveFormsList.ToArray())
+            foreach (var formFile in ActiveFormsList.ToArray())
             {
-                FileInfo fileInfo = new FileInfo(FileInfo.FullName);
-                if (fileInfo.Exists && (fileInfo.LastWriteTime != FileInfo.LastWriteTime))
+                FileInfo fileInfo = new FileInfo(formFile.FullName);
+                if (fileInfo.Exists && (fileInfo.LastWriteTime != formFile.LastWriteTime))
                 {
                     FilesHaveChanged = true;
                     break;
@@ -215,7 +215,7 @@ namespace PelneRix
              {
                  if (FilesHaveChanged)
                      LoadForm(Path.ChangeExtension(ActiveFormsList[0].Name, null));
-                 timer1.Start();
+                 FormFileTimer.Start();
              }));
         }
 
@@ -599,15 +599,15 @@ namespace PelneRix
             {
                 if (p.RetValStr.Contains(Properties.Resources.Browse))
                 {
-                    OpenFileDialog openFileDialog1 = new OpenFileDialog();
+                    OpenFileDialog openFileDialog = new OpenFileDialog();
 
-                    openFileDialog1.InitialDirectory = m_DataDirectory; 
-                    openFileDialog1.Filter = "PowerDB files (*.PdbXml)|*.PdbXml|csv files (*.csv)|*.csv|All files (*.*)|*.*";
-                    openFileDialog1.FilterIndex = 2;
-                    openFileDialog1.RestoreDirectory = true;
+                    openFileDialog.InitialDirectory = m_DataDirectory; 
+                    openFileDialog.Filter = "PowerDB files (*.PdbXml)|*.PdbXml|csv files (*.csv)|*.csv|All files (*.*)|*.*";
+                    openFileDialog.FilterIndex = 2;
+                    openFileDialog.RestoreDirectory = true;
 
-                    if (openFileDialog1.ShowDialog() == true)
-                        FileName = openFileDialog1.FileName;
+                    if (openFileDialog.ShowDialog() == true)
+                        FileName = openFileDialog.FileName;
                 }
                 else
                 {
@@ -906,16 +906,16 @@ namespace PelneRix
         //Load Form
         public void OnOpenButton(object sender, RoutedEventArgs e)
         {
-            OpenFileDialog openFileDialog1 = new OpenFileDialog();
+            OpenFileDialog openFileDialog = new OpenFileDialog();
 
-            openFileDialog1.InitialDirectory = @"C:\Users\formuser\source\repos\DynamicBinding\Forms";
-            openFileDialog1.Filter = "XAML FORM (*.xaml)|*.xaml";
-            openFileDialog1.FilterIndex = 2;
-            openFileDialog1.RestoreDirectory = true;
+            openFileDialog.InitialDirectory = @"C:\Users\formuser\source\repos\DynamicBinding\Forms";
+            openFileDialog.Filter = "XAML FORM (*.xaml)|*.xaml";
+            openFileDialog.FilterIndex = 2;
+            openFileDialog.RestoreDirectory = true;
 
-            if (openFileDialog1.ShowDialog() == true)
+            if (openFileDialog.ShowDialog() == true)
             {
-                string filenamePath = openFileDialog1.FileName;
+                string filenamePath = openFileDialog.FileName;
                 m_FormDirectory = new FileInfo(filenamePath).DirectoryName;
 
                 string extension = new FileInfo(filenamePath).Extension;
@@ -1083,7 +1083,7 @@ namespace PelneRix
         }
 
         protected System.Timers.Timer _PresentValueTimer;
-        System.Timers.Timer timer1;
+        System.Timers.Timer FormFileTimer;
 
         bool bHasOnUpdate = false;
 
