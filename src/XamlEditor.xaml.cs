@@ -136,11 +136,7 @@ namespace PelneRix
         {
             MySaveFile();
         }
-        /// <summary>
-        /// The handler is named OnNew, but it is wired to the Open menu item and opens an existing
-        /// file.
-        /// </summary>
-        private void OnNew(object sender, RoutedEventArgs e)
+        private void OnOpen(object sender, RoutedEventArgs e)
         {
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
             dlg.Filter = "XAML FORM (*.xaml)|*.xaml";
