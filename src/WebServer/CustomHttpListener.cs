@@ -206,16 +206,16 @@ namespace PelneRix.WebServer
                     }
                     else
                     {
-                        string fbnull = string.Empty;
+                        string message = string.Empty;
                         if (fileBytes == null)
                         {
-                            fbnull = "The file body was null. Nothing to save.";
+                            message = "The file body was null. Nothing to save.";
                         }
                         else
                         {
-                            fbnull = "The File must have a name.";
+                            message = "The File must have a name.";
                         }
-                        responceBytes = Encoding.UTF8.GetBytes(fbnull);
+                        responceBytes = Encoding.UTF8.GetBytes(message);
                         context.Response.StatusCode = 400;
                     }
                 }
@@ -235,11 +235,11 @@ namespace PelneRix.WebServer
                     }
                     else if (route.Contains(IdForJsonRequest))
                     {
-                        responceBytes = GetJasonOfFiles(route);
+                        responceBytes = GetJsonOfFiles(route);
                         if (responceBytes == null)
                         {
-                            string persons = "[{\"FileName\":\"There are no files to be found.\",\"LastWritenTo\":\"\"}]";
-                            responceBytes = Encoding.UTF8.GetBytes(persons);
+                            string noFiles = "[{\"FileName\":\"There are no files to be found.\",\"LastWritenTo\":\"\"}]";
+                            responceBytes = Encoding.UTF8.GetBytes(noFiles);
                         }
                     }
                     else if (route.EndsWith(IdForDownLoadAllRequest))
@@ -374,8 +374,8 @@ namespace PelneRix.WebServer
                 if (route.Contains(_WebserverItemsList[i].FolderName))
                 {
                     string name = route.Remove(0, _WebserverItemsList[i].FolderName.Length);
-                    string aboveWebserverItem_FileFilters_SpaceSeparated = _WebserverItemsList[i].FileFilters_SpaceSeparated;
-                    string[] requestedFilters = aboveWebserverItem_FileFilters_SpaceSeparated.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                    string fileFilters = _WebserverItemsList[i].FileFilters_SpaceSeparated;
+                    string[] requestedFilters = fileFilters.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
                     if (requestedFilters == null || requestedFilters.Length < 1)
                     {
                         filtersPastValidation = true;
@@ -400,7 +400,7 @@ namespace PelneRix.WebServer
                     }
                     else
                     {
-                        responce = "This Folder Only supports " + aboveWebserverItem_FileFilters_SpaceSeparated + " file types";
+                        responce = "This Folder Only supports " + fileFilters + " file types";
                     }
                     break;
                 }
@@ -498,7 +498,7 @@ namespace PelneRix.WebServer
                 insert = string.Empty;
                 for (int i = 0; i < _WebserverItemsList.Count; i++)
                 {
-                    string aboveWebserverItemFolderName = _WebserverItemsList[i].FolderName;
+                    string folderName = _WebserverItemsList[i].FolderName;
                     if (i == 0)
                     {
                         insert += "<li class=\"active\">";
@@ -507,25 +507,25 @@ namespace PelneRix.WebServer
                     {
                         insert += "                <li>";
                     }
-                    insert += "<a data-toggle=\"tab\" href=\"#" + aboveWebserverItemFolderName + "\" onclick=\"runDownLoadFile('" + IdForJsonRequest + aboveWebserverItemFolderName + "')\">" + aboveWebserverItemFolderName + "</a></li>" + Environment.NewLine;
+                    insert += "<a data-toggle=\"tab\" href=\"#" + folderName + "\" onclick=\"runDownLoadFile('" + IdForJsonRequest + folderName + "')\">" + folderName + "</a></li>" + Environment.NewLine;
                 }
                 targetString = targetString.Replace("Tabs_{025EF36F-48DE-4E91-9A3B-158863FFB1E9}", insert);
 
                 insert = string.Empty;
                 for (int i = 0; i < _WebserverItemsList.Count; i++)
                 {
-                    string aboveWebserverItemFolderName = _WebserverItemsList[i].FolderName;
-                    string aboveWebserverItemFolderDiscription = _WebserverItemsList[i].FolderDiscription;
+                    string folderName = _WebserverItemsList[i].FolderName;
+                    string folderDescription = _WebserverItemsList[i].FolderDiscription;
                     if (i == 0)
                     {
-                        insert += "<div id=\"" + aboveWebserverItemFolderName + "\" class=\"tab-pane fade in active\">" + "\r\n";
+                        insert += "<div id=\"" + folderName + "\" class=\"tab-pane fade in active\">" + "\r\n";
                     }
                     else
                     {
-                        insert += "                <div id=\"" + aboveWebserverItemFolderName + "\" class=\"tab-pane fade\">" + "\r\n";
+                        insert += "                <div id=\"" + folderName + "\" class=\"tab-pane fade\">" + "\r\n";
                     }
-                    insert += "                    <h3>" + aboveWebserverItemFolderName + "</h3>" + "\r\n" +
-                               "                    <p>" + aboveWebserverItemFolderDiscription + "</p>" + "\r\n" +
+                    insert += "                    <h3>" + folderName + "</h3>" + "\r\n" +
+                               "                    <p>" + folderDescription + "</p>" + "\r\n" +
                                "                    <table class=\"table\">" + "\r\n" +
                                "                        <thead>" + "\r\n" +
                                "                            <tr>" + "\r\n" +
@@ -534,7 +534,7 @@ namespace PelneRix.WebServer
                                "                                <th></th>" + "\r\n" +
                                "                            </tr>" + "\r\n" +
                                "                        </thead>" + "\r\n" +
-                               "                        <tbody id=\"" + aboveWebserverItemFolderName + "Table\">" + "\r\n" +
+                               "                        <tbody id=\"" + folderName + "Table\">" + "\r\n" +
                                "                        </tbody>" + "\r\n" +
                                "                    </table>" + "\r\n" +
                                "                </div>" + "\r\n";
@@ -609,7 +609,7 @@ namespace PelneRix.WebServer
             }
             return fileBytes;
         }
-        private byte[] GetJasonOfFiles(string route)
+        private byte[] GetJsonOfFiles(string route)
         {
             List<FileListObj> dataObjs = new List<FileListObj>();
             byte[] output = null;
