@@ -214,10 +214,10 @@ namespace PelneRix
            
             var bFirst = true;
             if ( IsSearchForBF ) nameFlag = "BF";
-            var Sw = new Stopwatch();
-            Sw.Start();
-            var Sw1 = new Stopwatch();
-            Sw1.Start();
+            var SearchWatch = new Stopwatch();
+            SearchWatch.Start();
+            var SendWatch = new Stopwatch();
+            SendWatch.Start();
             /*
              * Setting the socket timeout ensures that the client won't wait indefinitely if there's
              * no response to the broadcast message.
@@ -225,25 +225,25 @@ namespace PelneRix
             _BroadcastClient.Client.ReceiveTimeout = 1000; // milliseconds
 
             
-            while ( !_UdpDeviceBroadcastListener.CancellationPending && Sw.ElapsedMilliseconds < MaxSearchTime )
+            while ( !_UdpDeviceBroadcastListener.CancellationPending && SearchWatch.ElapsedMilliseconds < MaxSearchTime )
             {
  
                 try
                 {
                     // The request is sent at once, then again whenever more than 2000 ms have
                     // passed since the last send, which covers replies lost in transit.
-                    if ( _BroadcastClient != null && ( bFirst || Sw1.ElapsedMilliseconds > 2000 ) )
+                    if ( _BroadcastClient != null && ( bFirst || SendWatch.ElapsedMilliseconds > 2000 ) )
                     {
                         var senddata = Encoding.ASCII.GetBytes( "DALLENO" );
                         _BroadcastClient.Send( senddata, senddata.Length, _DestinationEndPoint );
-                        Sw1.Restart();
+                        SendWatch.Restart();
                         bFirst = false;
                         Console.WriteLine("Sending DALLENO");
                         System.Threading.Thread.Sleep( 100);
                     }
                     // Reads replies until the overall MaxSearchTime runs out. Only a timeout or an
                     // error returns control to the outer loop.
-                    while ( Sw.ElapsedMilliseconds < MaxSearchTime )
+                    while ( SearchWatch.ElapsedMilliseconds < MaxSearchTime )
                     {
                         Console.WriteLine( "Before receive");
 
