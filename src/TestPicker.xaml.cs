@@ -29,12 +29,12 @@ namespace PelneRix
 
             for (int i = 0; i < options.Count; i++)
             {
-                Button Button = new Button();
-                Button.Content = options[i];
+                Button button = new Button();
+                button.Content = options[i];
                 // The index is kept in Uid so the handler can recover which option was picked.
-                Button.Uid = $"{i}";
-                Button.Click += ButtonSelected;
-                OptionPicker.Children.Add(Button);
+                button.Uid = $"{i}";
+                button.Click += ButtonSelected;
+                OptionPicker.Children.Add(button);
             }
         }
 

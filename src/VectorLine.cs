@@ -154,13 +154,13 @@ namespace PelneRix
 
                 // The head base sits 12 radial units back from the tip and its notch 7 units back,
                 // which gives the head a barbed shape.
-                var AngleD = 12.0;
-                var AngleP = 7.0;
+                var HeadBaseBack = 12.0;
+                var HeadNotchBack = 7.0;
                 double Xh, Yh;
-                m_Chart.GetXY(Vscale - AngleD, Phase, out Xh, out Yh, false );
+                m_Chart.GetXY(Vscale - HeadBaseBack, Phase, out Xh, out Yh, false );
 
                 double Xp, Yp;
-                m_Chart.GetXY(Vscale - AngleP, Phase, out Xp, out Yp, false );
+                m_Chart.GetXY(Vscale - HeadNotchBack, Phase, out Xp, out Yp, false );
 
                 var HeadSize    = 10;
                 var PolarPhase    = m_Chart.TranslatePhase(Phase);
@@ -177,8 +177,8 @@ namespace PelneRix
                 m_Head.Points.Add(new Point(Xh + X2, Yh - Y2));
 
                 // The label sits 20 units back from the tip, behind the head.
-                var ALabelD = 20.0;
-                m_Chart.GetXY(Vscale - ALabelD, Phase, out Xh, out Yh, false);
+                var LabelBack = 20.0;
+                m_Chart.GetXY(Vscale - LabelBack, Phase, out Xh, out Yh, false);
 
                 m_Label.Content = m_Chart.m_PhaseLabels[m_PhaseNdx];
                 m_Label.SetPosition(PolarPhase, Xh, Yh);
