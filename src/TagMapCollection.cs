@@ -220,13 +220,13 @@ namespace PelneRix
                         dateStrs[i] = Properties.Resources.OpenPrefix + " " + dateStrs[i];
                     }
 
-                    dateStrs.Add(Properties.Resources.NetTestSession);
+                    dateStrs.Add(Properties.Resources.NewTestSession);
                     dateStrs.Add(Properties.Resources.DeleteTestDate);
                     var P = new Picker(dateStrs,  400);
                     P.HelpText = Properties.Resources.TestPickerHelp;
                     if (P.ShowDialog() == true)
                     {
-                        if (P.RetValStr.Equals(Properties.Resources.NetTestSession))
+                        if (P.RetValStr.Equals(Properties.Resources.NewTestSession))
                         {
                             // A new session keeps only the nameplate values from the latest
                             // session, gets a new GUID, and is added to the file on the next save.

@@ -149,9 +149,9 @@ namespace PelneRix.Properties {
         /// <summary>
         ///   Looks up a localized string similar to New test session.
         /// </summary>
-        internal static string NetTestSession {
+        internal static string NewTestSession {
             get {
-                return ResourceManager.GetString("NetTestSession", resourceCulture);
+                return ResourceManager.GetString("NewTestSession", resourceCulture);
             }
         }
         
